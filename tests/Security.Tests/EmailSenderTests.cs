@@ -37,11 +37,17 @@ public class EmailSenderTests : IDisposable
         }
     }
 
-    public void Dispose() => server.Dispose();
+    public void Dispose()
+    {
+        if (!server.HasExited)
+        {
+            server.Kill();
+        }
+    }
 
     private string Received()
     {
-        server.Kill();
+        Dispose();
         return server.StandardOutput.ReadToEnd();
     }
 
