@@ -34,34 +34,40 @@ namespace PBSend
 
         public void Send(string from, string to, string cc, string replyTo, string subject, string body, bool isBodyHtml, bool hasAttachment, string attachmentPath)
         {
-            SmtpClient client = new SmtpClient(this.host);
-            client.Port = this.port;
-            client.Credentials = new NetworkCredential(this.username, this.passwd);
-            client.EnableSsl = enableSSL;
-            // Create the message.
-            MailMessage message = new MailMessage
+            using (SmtpClient client = new SmtpClient(this.host))
             {
-                From = new MailAddress(from),
-                Subject = subject,
-                Body = body,
-                IsBodyHtml = isBodyHtml
-            };
-            // To and CC accept comma-separated address lists; a null or empty To throws.
-            message.To.Add(to);
-            if (!string.IsNullOrWhiteSpace(replyTo))
-            {
-                message.ReplyToList.Add(replyTo);
+                client.Port = this.port;
+                client.Credentials = new NetworkCredential(this.username, this.passwd);
+                client.EnableSsl = enableSSL;
+                // Create the message.
+                using (MailMessage message = new MailMessage
+                {
+                    From = new MailAddress(from),
+                    Subject = subject,
+                    Body = body,
+                    IsBodyHtml = isBodyHtml
+                })
+                // Mono's MailMessage.Dispose leaves the attachments' files open; this closes them.
+                using (message.Attachments)
+                {
+                    // To and CC accept comma-separated address lists; a null or empty To throws.
+                    message.To.Add(to);
+                    if (!string.IsNullOrWhiteSpace(replyTo))
+                    {
+                        message.ReplyToList.Add(replyTo);
+                    }
+                    if (!string.IsNullOrWhiteSpace(cc))
+                    {
+                        message.CC.Add(cc);
+                    }
+                    if (hasAttachment)
+                    {
+                        Attachment attachment = new Attachment(attachmentPath, "application/octet-stream");
+                        message.Attachments.Add(attachment);
+                    }
+                    client.Send(message);
+                }
             }
-            if (!string.IsNullOrWhiteSpace(cc))
-            {
-                message.CC.Add(cc);
-            }
-            if (hasAttachment)
-            {
-                Attachment attachment = new Attachment(attachmentPath, "application/octet-stream");
-                message.Attachments.Add(attachment);
-            }
-            client.Send(message);
         }
     }
 }

@@ -67,6 +67,7 @@ public class EmailSenderTests : IDisposable
         Assert.Contains("text/html", mail);
         Assert.Contains("<b>Body</b>", mail);
         Assert.Contains(Convert.ToBase64String(File.ReadAllBytes(attachment)), mail);
+        File.Open(attachment, FileMode.Open, FileAccess.Write, FileShare.None).Dispose();
     }
 
     [Fact]
