@@ -32,23 +32,22 @@ public class PbComXmlSigner
             return "";
         }
 
-        SignedXml xml = new SignedXml(doc);
-        xml.SigningKey = cert.PrivateKey;
-        xml.SigningKey = cert.PrivateKey;
-        xml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;
+        SignedXml signedXml = new SignedXml(doc);
+        signedXml.SigningKey = cert.PrivateKey;
+        signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;
         // An empty Uri makes the reference cover the whole document. The enveloped transform
         // leaves the Signature element out of the digest, so appending it afterwards keeps the
         // digest valid.
-        Reference r = new Reference() { Uri = "", DigestMethod = SignedXml.XmlDsigSHA1Url };
-        r.AddTransform(new XmlDsigEnvelopedSignatureTransform(true));
-        r.AddTransform(new XmlDsigC14NWithCommentsTransform());
+        Reference reference = new Reference() { Uri = "", DigestMethod = SignedXml.XmlDsigSHA1Url };
+        reference.AddTransform(new XmlDsigEnvelopedSignatureTransform(true));
+        reference.AddTransform(new XmlDsigC14NWithCommentsTransform());
         KeyInfo info = new KeyInfo();
         info.AddClause(new KeyInfoX509Data(cert));
         info.AddClause(new RSAKeyValue((RSACryptoServiceProvider)cert.PublicKey.Key));
-        xml.KeyInfo = info;
-        xml.AddReference(r);
-        xml.ComputeSignature();
-        XmlElement el = xml.GetXml();
+        signedXml.KeyInfo = info;
+        signedXml.AddReference(reference);
+        signedXml.ComputeSignature();
+        XmlElement el = signedXml.GetXml();
         // ImportNode is needed because the signature element must belong to doc before it can be
         // appended.
         doc.DocumentElement.AppendChild(doc.ImportNode(el, true));
