@@ -41,7 +41,7 @@ public static class HelperExtensions
         var reference = new Reference()
         {
             Uri = "#DatosEmision",
-            DigestMethod = "http://www.w3.org/2001/04/xmlenc#sha256",
+            DigestMethod = SignedXml.XmlDsigSHA256Url,
             Id = $"xmldsig-{executionId:D}-ref0",
         };
         reference.AddReferenceTransforms();
